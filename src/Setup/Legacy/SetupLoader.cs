@@ -1,6 +1,6 @@
 using ZalleLor.DotNet.XPSetup;
 using Newtonsoft.Json;
-using PraxisLogger;
+using Libs.PraxisLogger;
 using System;
 using System.Collections;
 using System.Collections.Generic;
