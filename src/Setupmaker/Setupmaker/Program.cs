@@ -242,7 +242,7 @@ namespace ZalleLor.DotNet.XPSetupLoader
         {
             try
             {
-                Assembly precompiledAssembly = Assembly.GetExecutingAssembly();
+                Assembly precompiledAssembly = Assembly.LoadFrom(dll);
                 Type toLoad = typeof(IConfigurableDataAdapter);
                 Type iConfigType = precompiledAssembly.GetTypes().Where(t => toLoad.IsAssignableFrom(t)).FirstOrDefault();
 
