@@ -14,6 +14,7 @@ namespace Setupmaker.Tests
         public static readonly string Repository = Path.GetFullPath(Path.Combine(SourceFolder(), "..", ".."));
 
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "setupmaker_" + Guid.NewGuid().ToString("N"));
+        string Database => Path.GetFileName(Folder);
         public string Root => Path.Combine(Folder, "root");
         public string SetupFolder => Path.Combine(Folder, "setup");
         public string Workstations => Path.Combine(Folder, "workstations");
@@ -26,14 +27,16 @@ namespace Setupmaker.Tests
             Directory.CreateDirectory(Path.Combine(SetupFolder, "Sysconfig"));
             foreach (int xp in xps)
                 Directory.CreateDirectory(XPFolder(xp));
-            Run("createdb", Path.GetFileName(Folder), null);
+            Run("createdb", Database, null);
             string sql = File.ReadAllText(Path.Combine(Repository, "stubs", "config.sql")) + rows;
-            Check(Run("psql", "-q -v ON_ERROR_STOP=1 -d " + Path.GetFileName(Folder), sql));
+            var psql = Run("psql", "-q -v ON_ERROR_STOP=1 -d " + Database, sql);
+            if (psql.ExitCode != 0)
+                throw new Exception(psql.Error);
         }
 
         public string XPFolder(int xp) => Path.Combine(SetupFolder, "XP", $"XP{xp:00}");
 
-        public Result Setupmaker(string input, params string[] args)
+        public (int ExitCode, string Output, string Error) Setupmaker(string input, params string[] args)
         {
             return Run(Path.Combine(Repository, "stubs", "setupmaker"), string.Join(" ", args), input);
         }
@@ -50,7 +53,7 @@ namespace Setupmaker.Tests
             return Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length + 1)).OrderBy(f => f, StringComparer.Ordinal).ToArray();
         }
 
-        Result Run(string file, string arguments, string input)
+        (int ExitCode, string Output, string Error) Run(string file, string arguments, string input)
         {
             var start = new ProcessStartInfo(file, arguments)
             {
@@ -62,7 +65,7 @@ namespace Setupmaker.Tests
             start.EnvironmentVariables["HOME"] = Path.Combine(Folder, "home");
             start.EnvironmentVariables["MEGA_ES_ROOT"] = Root;
             start.EnvironmentVariables["WORKSTATIONS"] = Workstations;
-            start.EnvironmentVariables["PGDATABASE"] = Path.GetFileName(Folder);
+            start.EnvironmentVariables["PGDATABASE"] = Database;
             using (var process = Process.Start(start))
             {
                 var error = process.StandardError.ReadToEndAsync();
@@ -70,14 +73,8 @@ namespace Setupmaker.Tests
                 process.StandardInput.Close();
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
-                return new Result { ExitCode = process.ExitCode, Output = output, Error = error.Result };
+                return (process.ExitCode, output, error.Result);
             }
-        }
-
-        static void Check(Result result)
-        {
-            if (result.ExitCode != 0)
-                throw new Exception(result.Error);
         }
 
         static void CopyFolder(string from, string to)
@@ -94,15 +91,8 @@ namespace Setupmaker.Tests
 
         public void Dispose()
         {
-            Run("dropdb", Path.GetFileName(Folder), null);
+            Run("dropdb", Database, null);
             Directory.Delete(Folder, true);
-        }
-
-        public class Result
-        {
-            public int ExitCode;
-            public string Output;
-            public string Error;
         }
     }
 }
