@@ -38,7 +38,6 @@ namespace ZalleLor.DotNet.XPSetupLoader
                 {
                     var entity = new T();
 
-                    int i = 0;
                     foreach (var p in typeof(T).GetProperties())
                     {
                         //If we find an NoDbField attribute on the prop we should not try to read it from db
@@ -47,7 +46,20 @@ namespace ZalleLor.DotNet.XPSetupLoader
                         if (isNoDbField) continue;
 
                         //We have found a db col field -> check if we have a column attribute with custom name
-                        if (reader[i] == DBNull.Value)
+                        string propertyName = p.Name;
+
+                        foreach (object o in p.GetCustomAttributes(true))
+                        {
+                            var columnAttribute = o as ColumnNameAttribute;
+
+                            if (columnAttribute != null)
+                            {
+                                propertyName = columnAttribute.Value;
+                                break;
+                            }
+                        }
+
+                        if (reader[propertyName] == DBNull.Value)
                         {
                             var t = p.PropertyType;
                             if (t.IsValueType)
@@ -61,19 +73,6 @@ namespace ZalleLor.DotNet.XPSetupLoader
                         }
                         else
                         {
-                            string propertyName = p.Name;
-
-                            foreach (object o in p.GetCustomAttributes(true))
-                            {
-                                var columnAttribute = o as ColumnNameAttribute;
-
-                                if (columnAttribute != null)
-                                {
-                                    propertyName = columnAttribute.Value;
-                                    break;
-                                }
-                            }
-
                             object temp = reader[propertyName];
                             if (temp is DBNull)
                             {
@@ -84,8 +83,6 @@ namespace ZalleLor.DotNet.XPSetupLoader
                                 p.SetValue(entity, temp);
                             }
                         }
-
-                        i++;
                     }
 
                     entries.Add(entity);
