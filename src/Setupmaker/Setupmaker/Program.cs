@@ -110,7 +110,7 @@ namespace ZalleLor.DotNet.XPSetupLoader
 
             foreach (var wincontroller in distinctPCNames)
             {
-                var configsForWincontronller = configs.Where(x => x.RunsAtPCName == wincontroller);
+                var configsForWinController = configs.Where(x => x.RunsAtPCName == wincontroller);
 
                 // Create setup
                 var setup = new WinControllerSetting
@@ -131,7 +131,7 @@ namespace ZalleLor.DotNet.XPSetupLoader
                 // Collect the data adapters needed by the controllers
                 List<string> collectedAdapters = new List<string>();
 
-                foreach (var clientConfig in configsForWincontronller)
+                foreach (var clientConfig in configsForWinController)
                 {
                     int xpNr = clientConfig.XProcessorNumber;
                     var cs = new ControllerSettings()
@@ -226,9 +226,9 @@ namespace ZalleLor.DotNet.XPSetupLoader
                 // Copy only 1131 files if the XP is run as a copy
                 if (conf.CopyOfNr != 0)
                 {
-                    var onlyOk1131Files = Directory.GetFiles(string.Format(VXP_LOCAL_CONFIG_FOLDER, conf.CopyOfNr));
+                    var originalFiles = Directory.GetFiles(string.Format(VXP_LOCAL_CONFIG_FOLDER, conf.CopyOfNr));
 
-                    var toCopy = onlyOk1131Files.Where(s => s.Contains("1131"));
+                    var toCopy = originalFiles.Where(s => s.Contains("1131"));
                     foreach (var file in toCopy)
                     {
                         TryCopyFileToWorkstation(file, string.Format(VXP_REMOTE_CONFIG_FOLDER, conf.RunsAtPCName, conf.CopyOfNr));
