@@ -95,7 +95,7 @@ namespace ZalleLor.DotNet.XPSetupLoader
         }
         public List<MulticastGeneral> GetMulticastGeneral()
         {
-            return LoadAllEntries<MulticastGeneral>(MULTICASTGENERAL, null).Cast<MulticastGeneral>().ToList();
+            return LoadAllEntries<MulticastGeneral>(MULTICASTGENERAL, null).ToList();
         }
 
         private IEnumerable<T> LoadAllEntries<T>(string table, Dictionary<string, object> conditions = null) where T : new()
