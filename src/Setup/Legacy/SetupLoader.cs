@@ -122,15 +122,9 @@ namespace ZalleLor.DotNet.XPSetupLoader
                 connection.Open();
                 var dataReader = command.ExecuteReader();
 
-
-
-
-
                 while (dataReader.Read())
                 {
                     var e = new T();
-
-
 
                     foreach (var propinfo in typeof(T).GetProperties())
                     {
@@ -183,11 +177,6 @@ namespace ZalleLor.DotNet.XPSetupLoader
 
                             Console.WriteLine($"Warning!!!, No have {colName} column in {table} table");
                         }
-
-
-
-
-
                     }
 
                     eList.Add(e);
@@ -196,7 +185,6 @@ namespace ZalleLor.DotNet.XPSetupLoader
 
             return eList;
         }
-
 
         public static IEnumerable<T> LOADALLENTRIES<T>(string table, Dictionary<string, object> conditions = null) where T : new()
         {
@@ -225,8 +213,6 @@ namespace ZalleLor.DotNet.XPSetupLoader
                 {
                     var e = new T();
 
-
-
                     foreach (var propinfo in typeof(T).GetProperties())
                     {
                         var hasNoDbAttr = propinfo.GetCustomAttributes(true).Where(attr => attr is NoDbFieldAttribute).Any();
@@ -278,11 +264,6 @@ namespace ZalleLor.DotNet.XPSetupLoader
 
                             Console.WriteLine($"Warning!!!, No have {colName} column in {table} table");
                         }
-
-
-
-
-
                     }
 
                     eList.Add(e);
