@@ -46,7 +46,7 @@ namespace ZalleLor.DotNet.XPSetupLoader
                         if (isNoDbField) continue;
 
                         //We have found a db col field -> check if we have a column attribute with custom name
-                        string propertyName = p.Name;
+                        string columnName = p.Name;
 
                         foreach (object o in p.GetCustomAttributes(true))
                         {
@@ -54,12 +54,12 @@ namespace ZalleLor.DotNet.XPSetupLoader
 
                             if (columnAttribute != null)
                             {
-                                propertyName = columnAttribute.Value;
+                                columnName = columnAttribute.Value;
                                 break;
                             }
                         }
 
-                        if (reader[propertyName] == DBNull.Value)
+                        if (reader[columnName] == DBNull.Value)
                         {
                             var t = p.PropertyType;
                             if (t.IsValueType)
@@ -73,14 +73,14 @@ namespace ZalleLor.DotNet.XPSetupLoader
                         }
                         else
                         {
-                            object temp = reader[propertyName];
-                            if (temp is DBNull)
+                            object value = reader[columnName];
+                            if (value is DBNull)
                             {
                                 p.SetValue(entity, null);
                             }
                             else
                             {
-                                p.SetValue(entity, temp);
+                                p.SetValue(entity, value);
                             }
                         }
                     }
