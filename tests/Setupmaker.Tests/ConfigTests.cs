@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Setupmaker.Tests
 {
-    // Job 3: Setupmaker /Config XPnn <plugin dll>
+    // Setupmaker /Config XPnn <plugin dll>
     public class ConfigTests
     {
         const string Prompt = "Press a key to coninue";

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Setupmaker.Tests
 {
-    // Jobs 1 and 2: Setupmaker with no argument, and with /XP n
+    // Setupmaker with no argument, and with /XP n
     public class SetupTests
     {
         const string Rows = @"
